@@ -106,9 +106,9 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                 }
             }
 
-            // Any state other than NotExists means the transfer agent is used, so the installer
+            // Any state other than DoesNotExist means the transfer agent is used, so the installer
             // goes with it. Otherwise the card depends on an autoflash list.
-            if (sstaExists != SSTA.NotExists)
+            if (sstaExists != SSTA.DoesNotExist)
             {
                 try
                 {
