@@ -459,6 +459,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                         m_txtWriter.WriteAttributeString("Value", srcDir);
                         m_txtWriter.WriteEndElement();
                         m_txtWriter.WriteEndElement(); //Commands
+                        m_txtWriter.WriteEndElement(); //Device
                     }
                 }
             }
