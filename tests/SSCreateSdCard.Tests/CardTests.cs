@@ -19,11 +19,6 @@ namespace SSCreateSdCard.Tests
             File.WriteAllText(card + "/old.txt", "old");
         }
 
-        private string Store(string path)
-        {
-            return SDMain.getSoftwareStoreDirectory().TrimEnd('\\') + "/" + path;
-        }
-
         [Fact]
         public void WithoutTransferFile_EmptiesTheCard_CopiesTheListsToItsRoot_AndWritesTransferFileAndAutoflash()
         {
@@ -57,7 +52,7 @@ namespace SSCreateSdCard.Tests
             Assert.Equal(new[] { "Chain", "DeleteDir", "CopyDir", "SetRegKey" }, commands.Elements().Select(c => c.Name.LocalName));
             Assert.Equal(@"\SD Card\Storage", (string)commands.Element("CopyDir").Attribute("SrcDir"));
             Assert.Equal(@"\Storage", (string)commands.Element("SetRegKey").Attribute("Value"));
-            Assert.Equal(File.ReadAllText(Store("clientcomponents/PlatformA/Installer.exe")), File.ReadAllText(card + "/Install.exe"));
+            Assert.Equal(File.ReadAllText(SDMain.getSoftwareStoreDirectory().TrimEnd('\\') + "/clientcomponents/PlatformA/Installer.exe"), File.ReadAllText(card + "/Install.exe"));
         }
 
         [Fact]
