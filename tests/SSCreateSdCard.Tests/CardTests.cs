@@ -115,7 +115,7 @@ namespace SSCreateSdCard.Tests
             }
             finally
             {
-                Ui.Sh("umount " + card);
+                Ui.Sh("umount " + card + " && rm " + card + ".img");
             }
         }
     }
