@@ -31,11 +31,21 @@ namespace SSCreateSdCard.Tests
             foreach (XElement files in devices.Select(d => d.Element("Files")))
             {
                 Assert.Equal(@"\Storage Card", (string)files.Attribute("SrcDir"));
-                Assert.Equal(new[] { "app.cab", @"\flashwriter.exe" }, files.Elements("File").Select(f => (string)f.Attribute("DestName")));
+                Assert.Equal(new[] { "pkg.cab", "app.cab", @"\flashwriter.exe" }, files.Elements("File").Select(f => (string)f.Attribute("DestName")));
+                Assert.Equal(@"\Windows\", (string)files.Element("File").Attribute("DestDir"));
                 Assert.Equal("true", (string)files.Elements("File").Last().Attribute("Run"));
             }
             Assert.Equal("eboot.nb0\r\nnk.bin\r\n", File.ReadAllText(card + "/_autoflash.lst"));
             Assert.False(File.Exists(bundle + "/_sstransferagent.xml.new"));
+        }
+
+        [Fact]
+        public void FindFiles_DropsALeadingStorageName_AndEndsAnAdditionalFilesWithoutFile()
+        {
+            File.WriteAllText(bundle + "/SS_UpgradeServer.xml",
+                "<SS_UpgradeServer><OSFirmware><Package File=\"os.bin\" DestDir=\"SD Card\\Windows\\\"/></OSFirmware><AdditionalFiles/></SS_UpgradeServer>");
+
+            Assert.Equal(new[] { @"\Windows\os.bin" }, new XmlHandler(bundle + "/UpgradeConfig.xml").FindFiles(bundle).Select(e => e[1]));
         }
 
         [Fact]

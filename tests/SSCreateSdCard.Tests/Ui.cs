@@ -78,7 +78,8 @@ namespace SSCreateSdCard.Tests
 
         /// <summary>
         /// A bundle for HW100 and HW200 (HW200 maps to PlatformB, whose card folder is
-        /// "\Storage Card"), whose lists name app.cab, nk.bin, app.dat and app.inf.
+        /// "\Storage Card"), whose lists name app.cab, nk.bin, app.dat and app.inf, and whose
+        /// UpgradeConfig.xml has a package for the device's RAM.
         /// </summary>
         public static string Bundle(string osFirmware = "")
         {
@@ -88,7 +89,7 @@ namespace SSCreateSdCard.Tests
                 "<AdditionalFiles><File Name=\"app.cab\" DestDir=\"\\Windows\\\"/><File Name=\"nk.bin\" DestDir=\"\\\"/></AdditionalFiles>" +
                 "<SupportFiles><File Name=\"app.dat\"/></SupportFiles><InfFile Name=\"app.inf\"/></SS_UpgradeServer>");
             File.WriteAllText(bundle + "/UpgradeConfig.xml",
-                "<UpgradeConfig><Files><File SourceDir=\"Files\\app.cab\" DestDir=\"\\Windows\\app.cab\"/></Files>" +
+                "<UpgradeConfig><Package Base=\"pkg.cab\" DestDir=\"RAM:Windows\\pkg.cab\"/><Files><File SourceDir=\"Files\\app.cab\" DestDir=\"\\Windows\\app.cab\"/></Files>" +
                 "<FlashWriter Name=\"\\Windows\\flashwriter.exe\" CmdLine=\"/auto\"/></UpgradeConfig>");
             foreach (string name in new[] { "app.cab", "nk.bin", "app.dat", "app.inf", "eboot.nb0", "os.bin" })
                 File.WriteAllText(bundle + "/" + name, name);

@@ -95,9 +95,9 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                         destFileAbs = destFileAbs.Replace("SD CARD", "");
 
                         // remove Storage Name for all other fusion versions
-                        if (destFileAbs.ToLower().IndexOf("sd card") > 0)
+                        if (destFileAbs.ToLower().IndexOf("sd card") >= 0)
                             destFileAbs = destFileAbs.Remove(destFileAbs.ToLower().IndexOf("sd card"), 7);
-                        if (destFileAbs.ToLower().IndexOf("sdmmc disk") > 0)
+                        if (destFileAbs.ToLower().IndexOf("sdmmc disk") >= 0)
                             destFileAbs = destFileAbs.Remove(destFileAbs.ToLower().IndexOf("sdmmc disk"), 10);
 
                         // tack on the filename
@@ -144,7 +144,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             if (m_txtReader.ReadToFollowing("AdditionalFiles"))
             {
                 m_txtReader.ReadToFollowing("File");
-                while (!m_txtReader.NodeType.Equals(XmlNodeType.EndElement))
+                while (!m_txtReader.NodeType.Equals(XmlNodeType.EndElement) && !m_txtReader.NodeType.Equals(XmlNodeType.None))
                 {
                     if (m_txtReader.NodeType.Equals(XmlNodeType.Comment))
                         m_txtReader.Read(); //ignore xml comments
@@ -178,8 +178,9 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             if (m_txtReader.ReadToFollowing("SupportFiles"))
             {
                 m_txtReader.ReadToFollowing("File");
-                // Unlike the earlier loops, this one also stops at end of input. That matters when
-                // SupportFiles has no File child and the reader runs off the document.
+                // Like the AdditionalFiles loop, and unlike the OSFirmware one, this one also stops at
+                // end of input. That matters when SupportFiles has no File child and the reader runs
+                // off the document.
                 while (!m_txtReader.NodeType.Equals(XmlNodeType.EndElement) && !m_txtReader.NodeType.Equals(XmlNodeType.None))
                 {
                     if (m_txtReader.NodeType.Equals(XmlNodeType.Comment))
@@ -382,9 +383,8 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                         m_txtWriter.WriteStartElement("Files");
                         m_txtWriter.WriteAttributeString("SrcDir", getStorageName(dataRoot, bundleDir));
                         m_txtWriter.WriteComment("files to load to the device");
-                        // buildXml is read forward and is only reopened for the File pass below.
-                        // Packages are therefore listed under whichever Device first consumes
-                        // them.
+                        // buildXml is reopened for each Device, so every Device lists the Packages.
+                        buildXml = CreateReader(bundleDir + @"\UpgradeConfig.xml");
                         while (buildXml.ReadToFollowing("Package"))
                         {
                             file_path = buildXml.GetAttribute("Base");
@@ -392,10 +392,11 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                             m_txtWriter.WriteAttributeString("SrcName", file_path);
                             m_txtWriter.WriteAttributeString("DestName", file_path);
                             extDestDir = buildXml.GetAttribute("DestDir").Replace("RAM:", "\\");
-                            // DestDir is cut to everything up to and including its last backslash.
+                            // DestDir, its RAM prefix made a backslash, is cut to everything up to
+                            // and including its last backslash.
                             // For example, "\Windows\Startup\x.cab" gives "\Windows\Startup\", and
                             // a value with no backslash gives "".
-                            extDestDir = buildXml.GetAttribute("DestDir").Substring(0, buildXml.GetAttribute("DestDir").LastIndexOf("\\") + 1);
+                            extDestDir = extDestDir.Substring(0, extDestDir.LastIndexOf("\\") + 1);
                             m_txtWriter.WriteAttributeString("DestDir", extDestDir);
                             m_txtWriter.WriteAttributeString("ConfigString", config_string);
                             //setting the OS type so that the PPC's windows temporary director matches the raw build's :(
@@ -440,6 +441,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                         XmlTextReader oldXml = CreateReader(bundleDir + @"\_sstransferagent.xml");
                         oldXml.ReadToFollowing("Files");
                         srcDir = oldXml.GetAttribute("SrcDir");
+                        oldXml.Close();
                         m_txtWriter.WriteStartElement("Commands");
                         m_txtWriter.WriteStartElement("Chain");
                         m_txtWriter.WriteAttributeString("Dir", srcDir);
