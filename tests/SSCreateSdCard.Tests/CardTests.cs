@@ -20,7 +20,7 @@ namespace SSCreateSdCard.Tests
         }
 
         [Fact]
-        public void WithoutTransferFile_EmptiesTheCard_CopiesTheListsToItsRoot_AndWritesTransferFileAndAutoflash()
+        public void WithoutTransferFile_EmptiesTheCard_CopiesTheListsToItsRoot_AndWritesTransferFileAndAutoflash_OrFailsOnAMissingFile()
         {
             Assert.StartsWith("SD Card has been created on ", Ui.Create(card, bundle, "PlatformB", "Finished"));
 
@@ -37,6 +37,12 @@ namespace SSCreateSdCard.Tests
             }
             Assert.Equal("eboot.nb0\r\nnk.bin\r\n", File.ReadAllText(card + "/_autoflash.lst"));
             Assert.False(File.Exists(bundle + "/_sstransferagent.xml.new"));
+
+            File.Delete(bundle + "/app.dat");
+            Assert.StartsWith("Unknown file transfer error.", Ui.Create(card, bundle, "PlatformB", "Error", "Error"));
+            string other = Ui.Bundle();
+            File.WriteAllText(other + "/SS_UpgradeServer.xml", File.ReadAllText(other + "/SS_UpgradeServer.xml").Replace("\"app.inf\"", "\"inf\\app.inf\""));
+            Assert.StartsWith("Unknown file transfer error.", Ui.Create(card, other, "PlatformB", "Error", "Error"));
         }
 
         [Fact]
@@ -94,6 +100,9 @@ namespace SSCreateSdCard.Tests
             File.WriteAllText(bundle + "/imageLocation.sd", image + "/missing");
             Assert.StartsWith("An image path file is present, but it did not contain a valid image path.", Ui.Create(card, bundle, "PlatformA", "Error"));
             Assert.Empty(Directory.GetFileSystemEntries(card));
+
+            File.WriteAllText(bundle + "/imageLocation.sd", Ui.Folder());
+            Ui.Create(card, bundle, "PlatformA", "Finished");
         }
 
         [Fact]
@@ -113,11 +122,27 @@ namespace SSCreateSdCard.Tests
         }
 
         [Fact]
-        public void CardWithoutRoom_IsRefused_AndNothingIsCopied()
+        public void CardWithoutRoom_IsRefused_AndFilesThatDontFitAreReported()
         {
-            Ui.Sh("dd if=/dev/zero of=" + card + ".img bs=1k count=2048 2>/dev/null && mke2fs -q " + card + ".img && mount -o loop " + card + ".img " + card);
+            Ui.Sh("dd if=/dev/zero of=" + card + ".img bs=1k count=2048 2>/dev/null && mke2fs -q -N 16 " + card + ".img && mount -o loop " + card + ".img " + card);
             try
             {
+                // The card has room for six files: six listed files fill it, and the autoflash
+                // list, then seven files of an image, in a subfolder or at its root, don't fit.
+                File.WriteAllText(bundle + "/SS_UpgradeServer.xml", File.ReadAllText(bundle + "/SS_UpgradeServer.xml").Replace("<SupportFiles>", "<SupportFiles><File Name=\"os.bin\"/><File Name=\"eboot.nb0\"/>"));
+                Assert.StartsWith("Error creating autoflash.lst:", Ui.Create(card, bundle, "PlatformA", "Error", "Finished"));
+
+                string image = Ui.Folder();
+                File.WriteAllText(bundle + "/imageLocation.sd", image);
+                foreach (string folder in new[] { image + "/sub/", image + "/" })
+                {
+                    Directory.CreateDirectory(folder);
+                    for (int i = 0; i < 7; i++)
+                        File.WriteAllText(folder + i, "");
+                    Assert.StartsWith("Unknown file transfer error.", Ui.Create(card, bundle, "PlatformA", "Error", "Error"));
+                }
+                File.Delete(bundle + "/imageLocation.sd");
+
                 File.WriteAllBytes(bundle + "/big.img", new byte[2 << 20]);
 
                 Assert.Equal("SD Card does not have enough space\n for this transfer.", Ui.Create(card, bundle, "PlatformA", "Error"));

@@ -57,14 +57,15 @@ namespace SSCreateSdCard.Tests
 
         /// <summary>
         /// Runs a card job on FileHandler's WorkerThread, on a thread of its own as StartCreate
-        /// runs it, and returns the message of the box with this caption that ends the job.
+        /// runs it, and returns the messages of the boxes with these captions, in the order in
+        /// which the job shows them.
         /// </summary>
-        public static string Create(string card, string bundle, string platform, string caption)
+        public static string Create(string card, string bundle, string platform, params string[] captions)
         {
             FileHandler handler = new FileHandler(new DirectoryInfo(card), new DirectoryInfo(bundle), platform);
             Thread worker = new Thread(handler.WorkerThread);
             worker.Start();
-            string message = CloseBox(caption);
+            string message = string.Join("\n", captions.Select(CloseBox));
             worker.Join();
             return message;
         }

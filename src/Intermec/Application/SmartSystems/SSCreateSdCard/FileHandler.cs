@@ -57,7 +57,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             string customDir;
 
             string dstFile = "";
-            string fileName;
+            string fileName = "";
 
             string srcFile;
             XmlTextReader xtrSrcFile;
@@ -69,6 +69,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                 // The SrcDir attribute of the first Files element is appended directly to the
                 // drive path, so it is expected to begin with a backslash.
                 customDir = m_driveDir.FullName + xtrSrcFile.GetAttribute ("SrcDir");
+                xtrSrcFile.Close();
                 Directory.CreateDirectory (customDir);
             }
             else
@@ -85,17 +86,19 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                     File.Copy(m_fileList[i][0], customDir + "\\" + fileName);
                     StepProgressBar();
                 }
-                catch (DirectoryNotFoundException)
+                catch (DirectoryNotFoundException) when (File.Exists(m_fileList[i][0]))
                 {
                     dstFile = m_fileList[i][1].Substring(0, m_fileList[i][1].LastIndexOf('\\')+1);
                     Directory.CreateDirectory(dstFile);
-                    // Retry the same entry after creating its folder. The folder is taken from the
-                    // second element of the entry (the formatted destination path), while the copy
-                    // target is built from customDir, so the retry only succeeds when the two
-                    // point at the same folder.
+                    // Retry the same entry, whose source is there, after creating its folder; a
+                    // missing source is reported below. The folder is taken from the second element
+                    // of the entry (the formatted destination path), while the copy target is built
+                    // from customDir, so the retry only succeeds when the two point at the same
+                    // folder.
                     i--;
                 }
-                catch (IOException)
+                // A file that is already on the card is kept, and any other failure is reported.
+                catch (IOException) when (File.Exists(customDir + "\\" + fileName))
                 {
                     StepProgressBar();
                 }
@@ -182,6 +185,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             catch (Exception ex)
             {
                 MessageBox.Show("Error creating autoflash.lst:\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
             ASCIIEncoding asciiEncoder = new ASCIIEncoding();
@@ -539,7 +543,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                         File.Copy(file.FullName, destinationSubDirPathOs + "\\" + file.Name);
                         StepProgressBar();
                     }
-                    catch (IOException) { StepProgressBar(); }
+                    catch (IOException) when (File.Exists(destinationSubDirPathOs + "\\" + file.Name)) { StepProgressBar(); }
                     catch (Exception ex)
                     {
                         MessageBox.Show("Unknown file transfer error.\r\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -569,7 +573,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                  int totalFiles = countAllFiles(sourceRoot);
                  // The step is sized by files only, because the directory creations below do not
                  // step the bar.
-                 SetProgressBarStep(10000 / totalFiles);
+                 SetProgressBarStep(10000 / Math.Max(totalFiles, 1));
                  SetProgressBar(0);
                  SetTask("Copying file: ");
 
@@ -583,7 +587,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                           File.Copy(file.FullName, destinationRootPathOs + "\\" + file.Name);
                           StepProgressBar();
                      }
-                     catch (IOException) { StepProgressBar(); }
+                     catch (IOException) when (File.Exists(destinationRootPathOs + "\\" + file.Name)) { StepProgressBar(); }
                      catch (Exception ex)
                      {
                         MessageBox.Show("Unknown file transfer error.\r\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -637,13 +641,14 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
 
             sizeSum += dirSize;
             
-            // Now calculate the size of the files being transferred
+            // Now calculate the size of the files being transferred. A missing file is left to the
+            // copy, which reports it.
 
             dirSize = 0;
 
             for(int i = 0; i < m_fileList.Count; i++)
             {
-                dirSize = (new FileInfo(m_fileList[i][0]).Length);
+                dirSize = File.Exists(m_fileList[i][0]) ? new FileInfo(m_fileList[i][0]).Length : 0;
                 sizeSum += dirSize;
             }
 
@@ -695,6 +700,8 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             // single backslash is restored to a UNC prefix.
             installerPath = installerPath.Replace("\\\\", "\\");
             installPath = installPath.Replace("\\\\", "\\");
+            if (installerPath.StartsWith("\\"))
+                installerPath = "\\" + installerPath;
             if (installPath.StartsWith("\\"))
                 installPath = "\\" + installPath;
 
