@@ -648,7 +648,8 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
 
             for(int i = 0; i < m_fileList.Count; i++)
             {
-                dirSize = File.Exists(m_fileList[i][0]) ? new FileInfo(m_fileList[i][0]).Length : 0;
+                FileInfo listed = new FileInfo(m_fileList[i][0]);
+                dirSize = listed.Exists ? listed.Length : 0;
                 sizeSum += dirSize;
             }
 
