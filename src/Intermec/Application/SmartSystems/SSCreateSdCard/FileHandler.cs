@@ -36,14 +36,14 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
         String m_platform;
 
 
-        public FileHandler(DirectoryInfo di, DirectoryInfo bd, String p)
+        public FileHandler(DirectoryInfo driveDir, DirectoryInfo bundleDir, String platform)
         {
             InitializeComponent();
 
-            m_driveDir = di;
-            m_bundleDirInfo = bd;
+            m_driveDir = driveDir;
+            m_bundleDirInfo = bundleDir;
 
-            m_platform = p;
+            m_platform = platform;
         }
 
         public bool SendFiles(SSTA sstaExists)

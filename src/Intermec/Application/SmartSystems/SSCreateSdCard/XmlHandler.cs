@@ -324,13 +324,12 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
         /// The result is AlreadyExists or DoesNotExist depending on whether _sstransferagent.xml is
         /// present. Failure is returned for OS upgrades before any file is created.
         /// </summary>
-        public static SSTA CreateSSTransferXml(String bundleDir, String p)
+        public static SSTA CreateSSTransferXml(String bundleDir, String platform)
         {
             int i;
             String[] tmp = new String[3];
             String file_path = null;
             String config_string, extDestDir;
-            String dataRoot = p;
             FileStream fs;
             XmlTextReader buildXml = CreateReader(bundleDir + @"\UpgradeConfig.xml");
             SSTA SSTA_Status = SSTA.Failure;
@@ -381,7 +380,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                     if (SSTA_Status == SSTA.DoesNotExist)
                     {
                         m_txtWriter.WriteStartElement("Files");
-                        m_txtWriter.WriteAttributeString("SrcDir", getStorageName(dataRoot, bundleDir));
+                        m_txtWriter.WriteAttributeString("SrcDir", getStorageName(platform, bundleDir));
                         m_txtWriter.WriteComment("files to load to the device");
                         // buildXml is reopened for each Device, so every Device lists the Packages.
                         buildXml = CreateReader(bundleDir + @"\UpgradeConfig.xml");
@@ -474,10 +473,10 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
         #endregion
         #region getStorageName
         /// <summary>
-        /// Returns the Ext of the first Map whose PlatformName equals p, or "SD Card" when none
-        /// matches. Any failure while reading the map ends the application.
+        /// Returns the Ext of the first Map whose PlatformName equals platform, or "SD Card" when
+        /// none matches. Any failure while reading the map ends the application.
         /// </summary>
-        private static string getStorageName(string p, string bundleD)
+        private static string getStorageName(string platform, string bundleD)
         {
             XmlTextReader ctrlReader = null;
             try
@@ -485,7 +484,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                 ctrlReader = CreateReader(EXT_STORAGE_MAP);
                 while (ctrlReader.ReadToFollowing("Map"))
                 {
-                    if (ctrlReader.GetAttribute("PlatformName").Equals(p))
+                    if (ctrlReader.GetAttribute("PlatformName").Equals(platform))
                         return ctrlReader.GetAttribute("Ext");
                 }
             }
