@@ -50,7 +50,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
         {
             // The bar's Maximum is 10000, so each file gets an equal share. For example, 40 files
             // give a step of 250.
-            SetProgressBarStep(10000/m_fileList.Count);
+            SetProgressBarStep(ProgressBar1.Maximum/m_fileList.Count);
             SetProgressBar(0);
             SetTask("Copying file: ");
             
@@ -360,7 +360,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                     // Each directory and file counts as one operation, matching the
                     // StepProgressBar calls in EmptyDirectory. For example, 250 operations give a
                     // step of 40 out of 10000.
-                    SetProgressBarStep(10000 / (int) fileOperations);
+                    SetProgressBarStep(ProgressBar1.Maximum / (int) fileOperations);
                     this.EmptyDirectory(m_driveDir);
                 }
             #endregion
@@ -573,7 +573,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
                  int totalFiles = countAllFiles(sourceRoot);
                  // The step is sized by files only, because the directory creations below do not
                  // step the bar.
-                 SetProgressBarStep(10000 / Math.Max(totalFiles, 1));
+                 SetProgressBarStep(ProgressBar1.Maximum / Math.Max(totalFiles, 1));
                  SetProgressBar(0);
                  SetTask("Copying file: ");
 
