@@ -325,7 +325,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             for (int i = 0; i < directories.Length; i++)
             {
                 totalSize++;
-                totalSize += CountFiles(new DirectoryInfo(directories[i].FullName));
+                totalSize += CountFiles(directories[i]);
             }
             return totalSize;
         }
@@ -711,8 +711,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
 
         public static string[] RetrieveFiles(string dir)
         {
-            string[] files = RecurseDir(dir).ToArray();
-            return files;
+            return RecurseDir(dir).ToArray();
         }
 
         /// <summary>
