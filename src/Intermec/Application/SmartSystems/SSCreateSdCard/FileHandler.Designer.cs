@@ -5,11 +5,6 @@ using System.Windows.Forms;
 
 namespace Intermec.Application.SmartSystems.SSCreateSdCard
 {
-    using System.ComponentModel;
-    using System.Drawing;
-    using System.Resources;
-    using System.Windows.Forms;
-
     public partial class FileHandler : Form
     {
         /// <summary>
