@@ -617,7 +617,6 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
         {
             DriveInfo driveInfo = null;
             long sizeSum = 0;
-            long dirSize;
 
             string installerPath = SDMain.getSoftwareStoreDirectory()
                  + "Tools\\SSCreateSdCard\\Resources\\Installer.exe";
@@ -637,20 +636,15 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
 
             // First calculate the size of the !install directory
 
-            dirSize = DirectorySize(m_bundleDirInfo);
-
-            sizeSum += dirSize;
+            sizeSum += DirectorySize(m_bundleDirInfo);
             
             // Now calculate the size of the files being transferred. A missing file is left to the
             // copy, which reports it.
 
-            dirSize = 0;
-
             for(int i = 0; i < m_fileList.Count; i++)
             {
                 FileInfo listed = new FileInfo(m_fileList[i][0]);
-                dirSize = listed.Exists ? listed.Length : 0;
-                sizeSum += dirSize;
+                sizeSum += listed.Exists ? listed.Length : 0;
             }
 
             // Calculate size of the SmartSystemsInstaller
