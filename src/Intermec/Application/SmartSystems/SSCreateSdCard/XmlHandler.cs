@@ -331,7 +331,7 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             String file_path = null;
             String config_string, extDestDir;
             FileStream fs;
-            XmlTextReader buildXml = CreateReader(bundleDir + @"\UpgradeConfig.xml");
+            XmlTextReader buildXml;
             SSTA SSTA_Status = SSTA.Failure;
             List<String> tgtVers = new List<String>();
 
