@@ -178,9 +178,9 @@ namespace Intermec.Application.SmartSystems.SSCreateSdCard
             if (m_txtReader.ReadToFollowing("SupportFiles"))
             {
                 m_txtReader.ReadToFollowing("File");
-                // Like the AdditionalFiles loop, and unlike the OSFirmware one, this one also stops at
-                // end of input. That matters when SupportFiles has no File child and the reader runs
-                // off the document.
+                // Like the AdditionalFiles loop, and unlike the OSFirmware one, this one also stops
+                // at end of input. That matters when SupportFiles has no File child and the reader
+                // runs off the document.
                 while (!m_txtReader.NodeType.Equals(XmlNodeType.EndElement) && !m_txtReader.NodeType.Equals(XmlNodeType.None))
                 {
                     if (m_txtReader.NodeType.Equals(XmlNodeType.Comment))
